@@ -61,12 +61,12 @@ namespace ScriptBuddy
                         fs.WriteLine();
                         if (parsed.Schema)
                         {
-                            StreamFile(System.IO.Path.Combine(rootPath, @"Install\InstallCommon.sql"), fs);
-                            StreamFile(System.IO.Path.Combine(rootPath, @"Install\InstallMembership.sql"), fs);
-                            StreamFile(System.IO.Path.Combine(rootPath, @"Install\InstallRoles.sql"), fs);
-                            StreamFile(System.IO.Path.Combine(rootPath, @"Install\InstallProfile.sql"), fs);
-                            StreamFile(System.IO.Path.Combine(rootPath, @"Install\cs_Schema.sql"), fs);
-                            StreamFile(System.IO.Path.Combine(rootPath, @"Install\cs_Default.sql"), fs);
+                            StreamFile(System.IO.Path.Combine(rootPath, @"Install/InstallCommon.sql"), fs);
+                            StreamFile(System.IO.Path.Combine(rootPath, @"Install/InstallMembership.sql"), fs);
+                            StreamFile(System.IO.Path.Combine(rootPath, @"Install/InstallRoles.sql"), fs);
+                            StreamFile(System.IO.Path.Combine(rootPath, @"Install/InstallProfile.sql"), fs);
+                            StreamFile(System.IO.Path.Combine(rootPath, @"Install/cs_Schema.sql"), fs);
+                            StreamFile(System.IO.Path.Combine(rootPath, @"Install/cs_Default.sql"), fs);
                         }
                         if (parsed.Patches)
                         {
@@ -148,6 +148,7 @@ namespace ScriptBuddy
 
         static void WriteDetails(string[] files, StreamWriter sw, string typeOfFile)
         {
+            Array.Sort(files);
             foreach (string file in files)
             {
                 counter++;
