@@ -45,7 +45,7 @@ namespace ScriptBuddy
                 {
                     pattern = "/(?<name>.+)";
                     m = Regex.Match(arg, pattern);
-                    if (m.Success)
+                    if (m.Success && arg != "/?")
                     {
                         // we have a match here					
                         string name = m.Groups["name"].Value;
