@@ -70,32 +70,32 @@ namespace ScriptBuddy
                         }
                         if (parsed.Patches)
                         {
-                            string[] list1 = System.IO.Directory.GetFiles(System.IO.Path.Combine(rootPath, "SchemaPatch"), "*.sql");
-                            WriteDetails(list1, fs, "Patch");
+                            string[] files = System.IO.Directory.GetFiles(System.IO.Path.Combine(rootPath, "SchemaPatch"), "*.sql");
+                            WriteDetails(files, fs, "Patch");
                             Console.WriteLine();
-                            if (list1 != null && list1.Length > 0)
+                            if (files != null && files.Length > 0)
                             {
-                                Console.WriteLine("{0} patches where scripted out", list1.Length);
+                                Console.WriteLine("{0} patches where scripted out", files.Length);
                             }
                         }
                         if (parsed.Views)
                         {
-                            string[] list1 = System.IO.Directory.GetFiles(System.IO.Path.Combine(rootPath,  "Views"), "*.PRC");
-                            WriteDetails(list1, fs, "View");
+                            string[] files = System.IO.Directory.GetFiles(System.IO.Path.Combine(rootPath,  "Views"), "*.PRC");
+                            WriteDetails(files, fs, "View");
                             Console.WriteLine();
-                            if (list1 != null && list1.Length > 0)
+                            if (files != null && files.Length > 0)
                             {
-                                Console.WriteLine("{0} views where scripted out", list1.Length);
+                                Console.WriteLine("{0} views where scripted out", files.Length);
                             }
                         }
                         if (parsed.Sprocs)
                         {
-                            string[] list1 = System.IO.Directory.GetFiles(System.IO.Path.Combine(rootPath,  "Sprocs"), "*.PRC");
-                            WriteDetails(list1, fs, "Sproc");
+                            string[] files = System.IO.Directory.GetFiles(System.IO.Path.Combine(rootPath,  "Sprocs"), "*.PRC");
+                            WriteDetails(files, fs, "Sproc");
                             Console.WriteLine();
-                            if (list1 != null && list1.Length > 0)
+                            if (files != null && files.Length > 0)
                             {
-                                Console.WriteLine("{0} stored procedures where scripted out", list1.Length);
+                                Console.WriteLine("{0} stored procedures where scripted out", files.Length);
                             }
                         }
                         if (parsed.Schema && parsed.IncludeCommuntity)
